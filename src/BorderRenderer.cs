@@ -11,7 +11,7 @@ using HarmonyLib;
 using UnityEngine;
 using UnityEngine.UI;
 using ZIM.Rules;
-using static ZIMConfig;
+using static ZIM.ZIMConfig;
 
 namespace ZIM;
 

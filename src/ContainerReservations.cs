@@ -78,3 +78,11 @@ internal static class ContainerReservations
   }
 
 }
+
+// Registers each container's reservation RPC as the container comes to life.
+[HarmonyLib.HarmonyPatch(typeof(Container), "Awake")]
+internal static class ContainerReservationsRegistration
+{
+  [HarmonyLib.HarmonyPostfix]
+  static void Awake(Container __instance) => ContainerReservations.Register(__instance);
+}

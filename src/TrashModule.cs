@@ -310,8 +310,7 @@ internal class TrashModule
       FieldInfo autoPickupField = AccessTools.DeclaredField(typeof(ItemDrop), nameof(ItemDrop.m_autoPickup));
       MethodInfo shouldAutoPickupMethod = AccessTools.DeclaredMethod(typeof(TrashItemPlayerPatches), nameof(ShouldAutoPickup));
       return new CodeMatcher(instructions)
-        .MatchForward(
-          false,
+        .MatchStartForward(
           new CodeMatch(i => i.LoadsField(autoPickupField)))
         .InsertAndAdvance(
           new CodeInstruction(OpCodes.Dup))

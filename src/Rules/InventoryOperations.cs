@@ -28,7 +28,7 @@ internal static class InventoryOperations
         // full-quantity click returns an empty cursor, and the items, which never left the slot,
         // stay where they are.
         if (held.Source == target)
-            return quantity != Quantity.All ? Take(inventories, held, target, quantity) : MovePlan.Nothing(null);
+            return quantity != Quantity.Full ? Take(inventories, held, target, quantity) : MovePlan.Nothing(null);
         return Drop(inventories, held, target, quantity);
     }
 
@@ -100,7 +100,7 @@ internal static class InventoryOperations
         }
 
         // Different kinds swap, but only when the whole stack is dropped.
-        if (quantity == Quantity.All && held.Amount == entering.Count)
+        if (quantity == Quantity.Full && held.Amount == entering.Count)
             return Plan(new HeldStack(held.Source, occupant.Count), new SwapStacks(held.Source, target), freeTheSlot);
 
         // A partial drop onto a different kind, or onto an unstackable same kind, does nothing.
