@@ -122,15 +122,16 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false) =>
             GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
+        /// <summary>Inactive objects below this one are skipped unless asked for; this object's own parents are not asked.</summary>
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
-            AllInChildren().Where(g => includeInactive || g.activeInHierarchy)
-                .SelectMany(g => g.components.Where(c => !c.destroyed).OfType<T>()).ToArray();
+            AllInChildren(!includeInactive).SelectMany(g => g.components.Where(c => !c.destroyed).OfType<T>()).ToArray();
 
-        internal IEnumerable<GameObject> AllInChildren()
+        internal IEnumerable<GameObject> AllInChildren(bool activeOnly = false)
         {
+            if (activeOnly && !activeSelf_) yield break;
             yield return this;
             foreach (Transform child in transform)
-                foreach (var g in child.gameObject.AllInChildren()) yield return g;
+                foreach (var g in child.gameObject.AllInChildren(activeOnly)) yield return g;
         }
 
         internal GameObject CloneTree(Dictionary<Object, Object> map)
