@@ -186,6 +186,5 @@ public class ClickTests : InWorld
         ZIM.UserConfig.GetPlayerConfig(1).ToggleItemNameTrashFlagging(Bag.GetItemAt(1, 1).m_shared);
         var stone = Bag.GetItemAt(1, 1);
         Assert.Contains(ZIM.ZIMText.Get("TrashFlaggedItemTooltip"), ItemDrop.ItemData.GetTooltip(stone, 1, false, 0));
-        ZIM.UserConfig.GetPlayerConfig(1).ToggleItemNameTrashFlagging(stone.m_shared);
     }
 }

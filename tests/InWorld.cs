@@ -28,6 +28,8 @@ public abstract class InWorld
     {
         ZInput.GamepadActive = false;
         host = last = new Host(last);
+        foreach (var prefab in ObjectDB.instance.m_items.Where(p => Flagged(p.name)))
+            ZIM.UserConfig.GetPlayerConfig(1).ToggleItemNameTrashFlagging(prefab.GetComponent<ItemDrop>().m_itemData.m_shared);
     }
 
     protected Inventory Bag => host.Player.GetInventory();
