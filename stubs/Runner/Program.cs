@@ -70,9 +70,8 @@ public static class Program
                 break;
             case "gamepad": ZInput.GamepadActive = w[1] == "on"; host.Frame(); break;
             case "button":
-                if (w.Length < 3 || w[2] == "down") ZInput.Press(w[1]);
-                if (w.Length < 3 || w[2] == "up") ZInput.Release(w[1]);
-                host.Frame();
+                if (w.Length < 3 || w[2] == "down") { ZInput.Press(w[1]); host.Frame(); }
+                if (w.Length < 3 || w[2] == "up") { ZInput.Release(w[1]); host.Frame(); }
                 break;
             case "buttons":
                 Console.WriteLine("buttons: " + string.Join(", ", host.Buttons().Select(Host.NameOf).ToArray()));

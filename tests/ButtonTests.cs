@@ -1,0 +1,78 @@
+using UnityEngine;
+using Xunit;
+
+public class ButtonTests : InWorld
+{
+    private GameObject Hint() => host.Gui.m_player.Find("Trash/armor_icon/ZIMControllerHint").gameObject;
+
+    private void GamepadTap(string button)
+    {
+        ZInput.Press(button);
+        ZInput.Release(button);
+        host.Frame();
+    }
+
+    [Fact]
+    public void Changing_button_settings_while_playing_rebuilds_the_buttons_and_the_trash_can()
+    {
+        host.Set("04 - Quick Stack/Buttons Shown", "Disabled");
+        host.Set("Show Store All Button", "false");
+        host.Set("Show Trash Can", "false");
+        Assert.Equal(new[] { "Player/ZIMSortButton", "Container/TakeAll", "Container/ZIMRestockButton", "Container/ZIMSortButton" }, ButtonNames());
+
+        host.Set("Show Trash Can", "true");
+        Assert.Contains("Player/Trash", ButtonNames());
+        Assert.True(host.Click("Container/ZIMSortButton"));
+        Assert.Equal("Wood x10", At(Chest, 0, 3));
+    }
+
+    [Fact]
+    public void Inventory_buttons_that_depend_on_context_show_without_a_container()
+    {
+        Assert.DoesNotContain("Player/ZIMQuickStackButton", ButtonNames());
+        host.Close();
+        host.Open(null);
+        Assert.Contains("Player/ZIMQuickStackButton", ButtonNames());
+        Assert.Contains("Player/ZIMRestockButton", ButtonNames());
+        Assert.True(host.Click("Player/ZIMQuickStackButton"));
+        Assert.Equal("Stone x25", At(host.NearbyChest.GetInventory(), 0, 0));
+    }
+
+    [Fact]
+    public void Gamepad_bindings_replace_the_hotkeys_and_flag_and_trash_the_held_stack()
+    {
+        host.Set("Use Hardcoded Controller Support", "true");
+        ZInput.GamepadActive = true;
+        host.Frame();
+        Assert.True(Hint().activeSelf);
+
+        host.Tap(KeyCode.P);
+        Assert.Equal("Wood x10", At(Chest, 0, 0));
+        GamepadTap("JoyDPadUp");
+        Assert.Equal("Wood x10", At(Chest, 0, 3));
+        GamepadTap("JoyRBumper");
+        Assert.Equal("Wood x40", At(Bag, 0, 1));
+
+        Click(false, 1, 1);
+        GamepadTap("JoyDPadLeft");
+        Assert.True(Flagged("Stone"));
+        GamepadTap("JoyDPadDown");
+        host.Frame();
+        Assert.Null(Held());
+        Assert.Null(At(Bag, 1, 1));
+    }
+
+    [Fact]
+    public void With_slot_movement_on_the_dpad_it_carries_no_bindings_and_no_hint()
+    {
+        host.Set("Use Hardcoded Controller Support", "true");
+        host.Set("DPad Usage in Inventory Grid", "InventorySlotMovement");
+        ZInput.GamepadActive = true;
+        host.Frame();
+        Assert.False(Hint().activeSelf);
+        GamepadTap("JoyDPadUp");
+        Assert.Equal("Wood x10", At(Chest, 0, 0));
+        GamepadTap("JoyRStick");
+        Assert.Equal("Stone x20", At(Chest, 0, 3));
+    }
+}
