@@ -79,7 +79,7 @@ public class BulkTests : InWorld
     }
 
     [Fact]
-    public void Store_all_keeps_the_hotbar_and_take_all_empties_the_chest()
+    public void Store_all_keeps_the_hotbar_and_take_all_empties_the_chest_only_while_it_is_open()
     {
         Assert.True(host.Click("Container/ZIMStoreAllButton"));
         Assert.Equal("Stone x20", At(Chest, 0, 3));
@@ -87,6 +87,10 @@ public class BulkTests : InWorld
         Assert.Equal("Axe x1", At(Bag, 1, 0));
 
         host.Set("Take All", "T");
+        host.Close();
+        host.Tap(KeyCode.T);
+        Assert.Equal("Stone x20", At(Chest, 0, 3));
+        host.Open(host.Chest);
         host.Tap(KeyCode.T);
         Assert.Empty(Chest.m_inventory);
     }
