@@ -160,15 +160,14 @@ public class ClickTests : InWorld
     [Fact]
     public void A_dropped_pinned_item_and_the_split_off_part_are_unpinned()
     {
-        MiddleClick(false, 1, 0);
-        var drop = host.Player.DropItem(Bag, Bag.GetItemAt(1, 0), 1);
-        Assert.False(ZIM.Pins.IsPinned(drop.m_itemData));
-
         MiddleClick(false, 0, 1);
         Click(false, 0, 1, KeyCode.LeftControl);
         Click(false, 5, 2);
+        Click(false, 0, 1, KeyCode.LeftControl);
+        host.Drop();
         Assert.True(ZIM.Pins.IsPinned(Bag.GetItemAt(0, 1)));
         Assert.False(ZIM.Pins.IsPinned(Bag.GetItemAt(5, 2)));
+        Assert.Contains("ground:\n  Wood x8\n", host.State() + "\n");
     }
 
     [Fact]

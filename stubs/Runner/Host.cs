@@ -55,11 +55,12 @@ public class Host
         Prefab("Key", ItemDrop.ItemData.ItemType.Misc, 1, 0, 0.1f, true);
     }
 
-    /// <summary>A fresh world with default settings; the previous one is taken down first.</summary>
-    public Host(Host previous = null)
+    /// <summary>A fresh world, with default settings unless it keeps those the plugin loaded; the previous one is taken down first.</summary>
+    public Host(Host previous = null, bool keepSettings = false)
     {
         previous?.TearDown();
-        foreach (var entry in plugin.Config.Entries) entry.BoxedValue = entry.DefaultValue;
+        if (!keepSettings)
+            foreach (var entry in plugin.Config.Entries) entry.BoxedValue = entry.DefaultValue;
         Player = Spawn<Player>("Player", Vector3.zero);
         Player.m_localPlayer = Player;
         Put(Player.GetInventory(), "Sword", 1, 0, 0);
@@ -211,6 +212,15 @@ public class Host
         return drop;
     }
 
+    /// <summary>A click outside the window with a stack held: the game drops the held amount in front of the player.</summary>
+    public void Drop()
+    {
+        if (Gui.m_dragItem == null) return;
+        Player.DropItem(Gui.m_dragInventory, Gui.m_dragItem, Gui.m_dragAmount);
+        Gui.SetupDragItem(null, null, 1);
+        Frame();
+    }
+
     /// <summary>Each slot's item, count and ZIM's marks: pinned, reserved for a kind, trash flagged.</summary>
     public string Describe(Inventory inventory, string reservations)
     {
@@ -244,6 +254,9 @@ public class Host
             text += $"\ncontainer {(chest == Chest ? "chest" : "nearby")}:\n" + Describe(chest.GetInventory(), chest.m_nview.GetZDO().GetString("ZIM.Reservations"));
         }
         if (Gui.m_dragItem != null) text += $"\nheld: {Gui.m_dragItem.m_shared.m_name} x{Gui.m_dragAmount}";
+        var ground = ItemDrop.s_instances.Where(d => d && d.gameObject.activeSelf).Select(d =>
+            $"\n  {d.m_itemData.m_shared.m_name} x{d.m_itemData.m_stack}" + (d.m_itemData.m_customData.ContainsKey("ZIM.Pinned") ? " pinned" : "")).ToList();
+        if (ground.Count > 0) text += "\nground:" + string.Concat(ground);
         return text;
     }
 }

@@ -16,6 +16,7 @@ public static class Program
   frame [n] | wait <seconds>       run frames (0.1 s each)
   open [chest|nearby] | close      show the window (with a container) or hide it
   pickup <item> <count>            the item lies beside the player; auto pickup runs
+  drop                             click outside the window: the held amount is dropped on the ground
   set <key or section/key> = <value>  change a setting
   gamepad on|off | button <name> [down|up]  gamepad state; a button name alone taps it
   buttons | click <name>           list the window's buttons / click one (as listed; Player/Trash is the trash can)
@@ -25,7 +26,7 @@ public static class Program
     public static void Main(string[] args)
     {
         Host.Load(args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "zim-runner"));
-        var host = new Host();
+        var host = new Host(keepSettings: true);
         Console.WriteLine(host.State());
         string line;
         while ((line = Console.ReadLine()) != null)
@@ -63,6 +64,7 @@ public static class Program
             case "open": host.Open(w.Length < 2 ? null : w[1] == "nearby" ? host.NearbyChest : host.Chest); break;
             case "close": host.Close(); break;
             case "pickup": host.DropNear(w[1], int.Parse(w[2])); break;
+            case "drop": host.Drop(); break;
             case "set":
                 var assignment = line.Substring(line.IndexOf("set", StringComparison.Ordinal) + 3).Split(new[] { '=' }, 2);
                 host.Set(assignment[0].Trim(), assignment[1].Trim());
