@@ -1,8 +1,8 @@
 /*
  * Adds the add-on's buttons to the inventory window when it shows, made from the window's own
  * Take All button: quick stack, restock and sort for the player inventory and for the container
- * per Buttons Shown, and Store All. It hides the Place Stacks button per setting and rebuilds
- * everything when a button setting changes while playing.
+ * per Buttons Shown, and Store All, each at its own place. It hides the Place Stacks button per
+ * setting and rebuilds everything when a button setting changes while playing.
  */
 using System.Collections.Generic;
 using BepInEx;
@@ -32,14 +32,14 @@ internal static class ButtonRenderer
     internal static void OnButtonRelevantSettingChanged(BaseUnityPlugin plugin, bool includeTrashCan = false)
     {
         var gui = InventoryGui.instance;
-        if (!gui || !InventoryGui.IsVisible()) return;
+        if (!gui) return;
         if (includeTrashCan)
         {
             if (TrashModule.trashRoot) Object.Destroy(TrashModule.trashRoot.gameObject);
             TrashModule.trashRoot = null;
             TrashModule.TrashItemsPatches.UpdateTrashCanUI(gui);
         }
-        Render(gui);
+        if (InventoryGui.IsVisible()) Render(gui);
     }
 
     private static void Render(InventoryGui gui)
@@ -70,6 +70,25 @@ internal static class ButtonRenderer
             || CompatibilitySupport.HasRandyPlugin() == CompatibilitySupport.RandyStatus.EnabledWithQuickSlots;
         gui.m_stackAllButton.gameObject.SetActive(!hidePlaceStacks);
         PlaceTakeAll(gui, hidePlaceStacks);
+        Lay(gui);
+    }
+
+    // The container's buttons follow Take All (and Place Stacks while it shows) in a row; the
+    // player inventory's stand in a column beside the player grid, below the armor display and the
+    // trash can's place (78 below it).
+    private static void Lay(InventoryGui gui)
+    {
+        var takeAll = (RectTransform)gui.m_takeAllButton.transform;
+        var step = takeAll.sizeDelta + new Vector2(10, 10);
+        var row = takeAll.anchoredPosition;
+        if (gui.m_stackAllButton.gameObject.activeSelf) row.x = Mathf.Max(row.x, ((RectTransform)gui.m_stackAllButton.transform).anchoredPosition.x);
+        var column = ((RectTransform)gui.m_player.Find("Armor")).anchoredPosition - new Vector2(0, 2 * 78);
+        foreach (var button in buttons)
+        {
+            var rect = (RectTransform)button.transform;
+            if (rect.parent == gui.m_container) rect.anchoredPosition = row += new Vector2(step.x, 0);
+            else (rect.anchoredPosition, column) = (column, column - new Vector2(0, step.y));
+        }
     }
 
     // The Take All button takes the hidden Place Stacks button's place unless told to stay.

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -12,13 +13,28 @@ public class ButtonTests : InWorld
         host.Frame();
     }
 
-    [Fact]
-    public void Changing_button_settings_while_playing_rebuilds_the_buttons_and_the_trash_can()
+    // No two buttons of one panel overlap (places are lower left corners).
+    private void AssertEachHasItsOwnPlace()
     {
+        var placed = host.Buttons().Select(b => (name: Host.NameOf(b), rect: Host.PlaceOf(b))).ToList();
+        foreach (var (a, ra) in placed)
+            foreach (var (b, rb) in placed.Where(p => p.name != a && p.name.Split('/')[0] == a.Split('/')[0]))
+                Assert.False(ra.anchoredPosition.x < rb.anchoredPosition.x + rb.sizeDelta.x && rb.anchoredPosition.x < ra.anchoredPosition.x + ra.sizeDelta.x
+                    && ra.anchoredPosition.y < rb.anchoredPosition.y + rb.sizeDelta.y && rb.anchoredPosition.y < ra.anchoredPosition.y + ra.sizeDelta.y, a + " covers " + b);
+    }
+
+    [Fact]
+    public void Changing_button_settings_rebuilds_the_buttons_each_at_its_own_place_and_a_change_while_closed_holds()
+    {
+        AssertEachHasItsOwnPlace();
+        host.Set("Hide Base Game Place Stacks Button", "false");
+        AssertEachHasItsOwnPlace();
         host.Set("04 - Quick Stack/Buttons Shown", "Disabled");
         host.Set("Show Store All Button", "false");
+        host.Close();
         host.Set("Show Trash Can", "false");
-        Assert.Equal(new[] { "Player/ZIMSortButton", "Container/TakeAll", "Container/ZIMRestockButton", "Container/ZIMSortButton" }, ButtonNames());
+        host.Open(host.Chest);
+        Assert.Equal(new[] { "Player/ZIMSortButton", "Container/TakeAll", "Container/StackAll", "Container/ZIMRestockButton", "Container/ZIMSortButton" }, ButtonNames());
 
         host.Set("Show Trash Can", "true");
         Assert.Contains("Player/Trash", ButtonNames());

@@ -177,9 +177,13 @@ public class Host
     /// <summary>"Panel/Button", the trash can's button by its can's name: Player/Trash, Container/TakeAll, win_bkg/Button_ok.</summary>
     public static string NameOf(Button button)
     {
-        var named = button.name == "ButtonCanvas" ? button.transform.parent : button.transform;
+        var named = PlaceOf(button);
         return named.parent.name + "/" + named.name;
     }
+
+    /// <summary>Where the button (the trash can for its button) stands in its panel.</summary>
+    public static RectTransform PlaceOf(Button button) =>
+        (RectTransform)(button.name == "ButtonCanvas" ? button.transform.parent : button.transform);
 
     public bool Click(string name)
     {

@@ -19,7 +19,7 @@ public static class Program
   drop                             click outside the window: the held amount is dropped on the ground
   set <key or section/key> = <value>  change a setting
   gamepad on|off | button <name> [down|up]  gamepad state; a button name alone taps it
-  buttons | click <name>           list the window's buttons / click one (as listed; Player/Trash is the trash can)
+  buttons | click <name>           list the window's buttons and places / click one (as listed; Player/Trash is the trash can)
   tooltip <x> <y>                  tooltip of a player slot
   messages | new | quit";
 
@@ -76,7 +76,7 @@ public static class Program
                 if (w.Length < 3 || w[2] == "up") { ZInput.Release(w[1]); host.Frame(); }
                 break;
             case "buttons":
-                Console.WriteLine("buttons: " + string.Join(", ", host.Buttons().Select(Host.NameOf).ToArray()));
+                Console.WriteLine("buttons: " + string.Join(", ", host.Buttons().Select(b => Host.NameOf(b) + " " + Host.PlaceOf(b).anchoredPosition).ToArray()));
                 return false;
             case "click":
                 if (!host.Click(w[1])) Console.WriteLine("no such button");

@@ -1,6 +1,7 @@
 /*
  * Stand-in for the game's inventory window (InventoryGui, InventoryGrid, InventoryElement,
- * UIInputHandler): the window's object tree with the names the game uses, one element per slot
+ * UIInputHandler): the window's object tree with the names the game uses and the places of its
+ * buttons and armor display, one element per slot
  * at a screen position, the held ("dragged") item, and plain vanilla clicks. Nothing is drawn.
  * Not the game.
  */
@@ -131,6 +132,14 @@ public class InventoryGui : MonoBehaviour
     public EffectList m_moveItemEffects = new EffectList();
     private bool visible;
 
+    /// <summary>A part of the window's layout: its place in its panel (lower left corner) and size.</summary>
+    private static void Place(Component part, float x, float y, float w, float h)
+    {
+        var rect = (RectTransform)part.transform;
+        rect.anchoredPosition = new Vector2(x, y);
+        rect.sizeDelta = new Vector2(w, h);
+    }
+
     private static T Child<T>(Transform parent, string name, Vector3 position = default) where T : Component
     {
         var go = new GameObject(name, typeof(RectTransform));
@@ -145,6 +154,7 @@ public class InventoryGui : MonoBehaviour
         m_inventoryRoot = Child<RectTransform>(transform, "root");
         m_player = Child<RectTransform>(m_inventoryRoot, "Player");
         var armor = Child<RectTransform>(m_player, "Armor");
+        Place(armor, 570, 210, 70, 70);
         Child<TextMeshProUGUI>(armor, "ac_text");
         Child<Image>(armor, "armor_icon");
         Child<Image>(Child<RectTransform>(m_player, "selected_frame"), "frame");
@@ -159,6 +169,8 @@ public class InventoryGui : MonoBehaviour
         m_stackAllButton = Child<Button>(m_container, "StackAll");
         Child<TextMeshProUGUI>(m_stackAllButton.transform, "Text").text = "Place Stacks";
         m_stackAllButton.onClick.AddListener(OnStackAll);
+        Place(m_stackAllButton, 0, -330, 180, 45);
+        Place(m_takeAllButton, 190, -330, 180, 45);
         m_splitDialog = Child<RectTransform>(transform, "SplitDialog");
         var win = Child<RectTransform>(m_splitDialog, "win_bkg");
         foreach (var name in new[] { "Button_ok", "Button_cancel" })
