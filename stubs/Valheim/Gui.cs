@@ -1,9 +1,8 @@
 /*
  * Stand-in for the game's inventory window (InventoryGui, InventoryGrid, InventoryElement,
  * UIInputHandler): the window's object tree with the names the game uses and the places of its
- * buttons and armor display, one element per slot
- * at a screen position, the held ("dragged") item, and plain vanilla clicks. Nothing is drawn.
- * Not the game.
+ * buttons and armor display, one element per slot at a screen position, the held ("dragged")
+ * item, and plain vanilla clicks. Nothing is drawn. Not the game.
  */
 using System;
 using System.Collections.Generic;
