@@ -119,6 +119,9 @@ internal static class ButtonRenderer
         button.GetComponentInChildren<TextMeshProUGUI>().text = ZIMText.Get(textKey);
         button.onClick.RemoveAllListeners();
         button.onClick.AddListener(action);
+        foreach (Transform child in button.transform)
+            if (!child.GetComponent<TextMeshProUGUI>()) Object.Destroy(child.gameObject);
+        ControllerButtonHintHelper.AddHint(button.transform, textKey.Replace("Button", ""));
         buttons.Add(button.gameObject);
     }
 }

@@ -4,7 +4,11 @@ using Xunit;
 
 public class ButtonTests : InWorld
 {
-    private GameObject Hint() => host.Gui.m_player.Find("Trash/armor_icon/ZIMControllerHint").gameObject;
+    private string[] Hints(string button) => Host.HintsOf(host.Buttons().Single(b => Host.NameOf(b) == button));
+
+    private static string Text(string binding) => ZIM.ZIMText.Get("ControllerHint" + binding);
+
+    private Vector2i Selected() => host.Gui.m_playerGrid.m_selected;
 
     private void GamepadTap(string button)
     {
@@ -55,12 +59,15 @@ public class ButtonTests : InWorld
     }
 
     [Fact]
-    public void Gamepad_bindings_replace_the_hotkeys_and_flag_and_trash_the_held_stack()
+    public void Gamepad_bindings_replace_the_hotkeys_show_their_hints_and_flag_and_trash_the_held_stack()
     {
         host.Set("Use Hardcoded Controller Support", "true");
         ZInput.GamepadActive = true;
         host.Frame();
-        Assert.True(Hint().activeSelf);
+        Assert.Equal(new[] { Text("Trash"), Text("Flag") }, Hints("Player/Trash"));
+        Assert.Equal(new[] { Text("Sort") }, Hints("Container/ZIMSortButton"));
+        Assert.Equal(new[] { Text("StoreAll") }, Hints("Container/ZIMStoreAllButton"));
+        Assert.Equal(new[] { "gamepad_hint" }, Hints("Container/TakeAll"));
 
         host.Tap(KeyCode.P);
         Assert.Equal("Wood x10", At(Chest, 0, 0));
@@ -76,18 +83,29 @@ public class ButtonTests : InWorld
         host.Frame();
         Assert.Null(Held());
         Assert.Null(At(Bag, 1, 1));
+        Assert.Equal(0, Selected().y);
+        GamepadTap("JoyLStickDown");
+        Assert.Equal(1, Selected().y);
     }
 
     [Fact]
-    public void With_slot_movement_on_the_dpad_it_carries_no_bindings_and_no_hint()
+    public void With_slot_movement_the_dpad_moves_the_selection_and_carries_no_bindings_and_no_hint()
     {
         host.Set("Use Hardcoded Controller Support", "true");
         host.Set("DPad Usage in Inventory Grid", "InventorySlotMovement");
         ZInput.GamepadActive = true;
         host.Frame();
-        Assert.False(Hint().activeSelf);
+        Assert.Empty(Hints("Player/Trash"));
+        Assert.Empty(Hints("Container/ZIMSortButton"));
+        Assert.Equal(new[] { Text("Restock") }, Hints("Container/ZIMRestockButton"));
         GamepadTap("JoyDPadUp");
         Assert.Equal("Wood x10", At(Chest, 0, 0));
+        Click(false, 1, 1);
+        GamepadTap("JoyDPadDown");
+        Assert.Equal(1, Selected().y);
+        Assert.Equal("Stone x20", Held());
+        Assert.DoesNotContain("win_bkg/Button_ok", ButtonNames());
+        host.Tap(KeyCode.Mouse0);
         GamepadTap("JoyRStick");
         Assert.Equal("Stone x20", At(Chest, 0, 3));
     }

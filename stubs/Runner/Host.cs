@@ -185,6 +185,11 @@ public class Host
     public static RectTransform PlaceOf(Button button) =>
         (RectTransform)(button.name == "ButtonCanvas" ? button.transform.parent : button.transform);
 
+    /// <summary>The hints the button shows: the add-on's, and the game's own while a gamepad is active.</summary>
+    public static string[] HintsOf(Button button) => PlaceOf(button).GetComponentsInChildren<Transform>()
+        .Where(t => t.name == "ZIMControllerHint" || t.name == "gamepad_hint" && ZInput.IsGamepadActive())
+        .Select(t => t.GetComponent<TMPro.TextMeshProUGUI>()?.text ?? t.name).ToArray();
+
     public bool Click(string name)
     {
         var button = Buttons().FirstOrDefault(b => NameOf(b) == name);
@@ -258,6 +263,8 @@ public class Host
             text += $"\ncontainer {(chest == Chest ? "chest" : "nearby")}:\n" + Describe(chest.GetInventory(), chest.m_nview.GetZDO().GetString("ZIM.Reservations"));
         }
         if (Gui.m_dragItem != null) text += $"\nheld: {Gui.m_dragItem.m_shared.m_name} x{Gui.m_dragAmount}";
+        if (ZInput.IsGamepadActive() && InventoryGui.IsVisible())
+            text += $"\nselected: {(Gui.ActiveGrid() == Gui.m_playerGrid ? "player" : "chest")} {Gui.ActiveGrid().m_selected}";
         var ground = ItemDrop.s_instances.Where(d => d && d.gameObject.activeSelf).Select(d =>
             $"\n  {d.m_itemData.m_shared.m_name} x{d.m_itemData.m_stack}" + (d.m_itemData.m_customData.ContainsKey("ZIM.Pinned") ? " pinned" : "")).ToList();
         if (ground.Count > 0) text += "\nground:" + string.Concat(ground);

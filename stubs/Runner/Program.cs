@@ -76,7 +76,8 @@ public static class Program
                 if (w.Length < 3 || w[2] == "up") { ZInput.Release(w[1]); host.Frame(); }
                 break;
             case "buttons":
-                Console.WriteLine("buttons: " + string.Join(", ", host.Buttons().Select(b => Host.NameOf(b) + " " + Host.PlaceOf(b).anchoredPosition).ToArray()));
+                Console.WriteLine("buttons: " + string.Join(", ", host.Buttons().Select(b => Host.NameOf(b) + " " + Host.PlaceOf(b).anchoredPosition
+                    + string.Concat(Host.HintsOf(b).Select(h => $" [{h}]").ToArray())).ToArray()));
                 return false;
             case "click":
                 if (!host.Click(w[1])) Console.WriteLine("no such button");

@@ -38,7 +38,20 @@ public class InventoryGrid : MonoBehaviour
     public List<InventoryElement> m_elements = new List<InventoryElement>();
     public Action<InventoryGrid, ItemDrop.ItemData, Vector2i> m_onSelected;
 
+    public Vector2i m_selected;
+
     public Inventory GetInventory() => m_inventory;
+
+    /// <summary>With a gamepad, the DPad and the left stick directions move the selected slot by one.</summary>
+    public void UpdateGamepad()
+    {
+        if (ZInput.GetButtonDown("JoyDPadLeft") || ZInput.GetButtonDown("JoyLStickLeft")) m_selected.x--;
+        if (ZInput.GetButtonDown("JoyDPadRight") || ZInput.GetButtonDown("JoyLStickRight")) m_selected.x++;
+        if (ZInput.GetButtonDown("JoyDPadUp") || ZInput.GetButtonDown("JoyLStickUp")) m_selected.y--;
+        if (ZInput.GetButtonDown("JoyDPadDown") || ZInput.GetButtonDown("JoyLStickDown")) m_selected.y++;
+        m_selected.x = Math.Max(0, Math.Min(m_inventory.GetWidth() - 1, m_selected.x));
+        m_selected.y = Math.Max(0, Math.Min(m_inventory.GetHeight() - 1, m_selected.y));
+    }
 
     public void UpdateInventory(Inventory inventory, Player player, ItemDrop.ItemData dragItem)
     {
@@ -211,7 +224,10 @@ public class InventoryGui : MonoBehaviour
         UpdateItemDrag();
         m_playerGrid.UpdateInventory(player.GetInventory(), player, m_dragItem);
         if (m_currentContainer) m_containerGrid.UpdateInventory(m_currentContainer.GetInventory(), null, m_dragItem);
+        if (ZInput.IsGamepadActive()) ActiveGrid().UpdateGamepad();
     }
+
+    public InventoryGrid ActiveGrid() => m_activeGroup == m_playerGrid.m_uiGroup || !m_currentContainer ? m_playerGrid : m_containerGrid;
 
     /// <summary>A held item that left its inventory is let go.</summary>
     public void UpdateItemDrag()
