@@ -1,6 +1,7 @@
 /*
  * The bulk actions and their hotkeys: quick stack, restock, sort, store all and take all, with the
- * open container or with nearby ones, auto sort on open, and the trash keys. Each action captures
+ * open container or with nearby ones, quick stack by holding use on a container, auto sort on
+ * open, and the trash keys. Each action captures
  * the inventories, plans with InventoryOperations, checks the whole plan and then writes it.
  */
 using System;
@@ -62,10 +63,21 @@ internal static class BulkActions
         {
             var adapter = ValheimInventoryAdapter.ForBulk(Player.m_localPlayer, container);
             var plan = InventoryOperations.QuickStack(adapter.Model, !QuickStackConfig.QuickStackSkipsHotbar.Value, TrophiesAttracted(adapter.Model));
-            if (Write(adapter, plan)) { moved += plan.Moves.Count; containers++; }
+            if (Write(adapter, plan)) { moved += StacksMoved(plan); containers++; }
         }
         if (QuickStackConfig.ShowQuickStackResultMessage.Value) Result("QuickStackResult", moved, containers);
     }
+
+    // Holding use on a container quick stacks into it, as its container button does.
+    [HarmonyPatch(typeof(Container), nameof(Container.Interact))]
+    [HarmonyPostfix]
+    private static void Interact_Postfix(Container __instance, bool hold)
+    {
+        if (hold) QuickStack(__instance, false);
+    }
+
+    // A stack split over several slots moved once.
+    private static int StacksMoved(MovePlan plan) => plan.Moves.OfType<MoveItems>().Select(m => m.From).Distinct().Count();
 
     internal static void Restock(Container? open, bool withNearby)
     {
@@ -77,7 +89,7 @@ internal static class BulkActions
         {
             var adapter = ValheimInventoryAdapter.ForBulk(Player.m_localPlayer, container);
             var plan = InventoryOperations.Restock(adapter.Model, filter);
-            if (Write(adapter, plan)) { moved += plan.Moves.Count; containers++; }
+            if (Write(adapter, plan)) { moved += StacksMoved(plan); containers++; }
         }
         if (RestockConfig.ShowRestockResultMessage.Value) Result("RestockResult", moved, containers);
     }

@@ -40,6 +40,21 @@ public class BulkTests : InWorld
     }
 
     [Fact]
+    public void Holding_use_on_a_chest_quick_stacks_into_it_counting_each_stack_once_and_a_plain_use_opens_it()
+    {
+        host.Close();
+        host.DropNear("Wood", 45);
+        host.Use(host.Chest, true);
+        Assert.False(InventoryGui.IsVisible());
+        Assert.Equal("Wood x50", At(Chest, 0, 0));
+        Assert.Equal("Stone x20", At(Bag, 1, 1));
+        Assert.Equal(string.Format(ZIM.ZIMText.Get("QuickStackResult"), 4, 1), LastMessage());
+
+        host.Use(host.Chest, false);
+        Assert.Same(host.Chest, host.Gui.m_currentContainer);
+    }
+
+    [Fact]
     public void Restock_key_tops_up_ammo_and_consumables_and_everything_when_allowed()
     {
         host.Tap(KeyCode.L);

@@ -206,6 +206,13 @@ public class Host
         Frame();
     }
 
+    /// <summary>The player uses the container, pressing the use key or holding it.</summary>
+    public void Use(Container container, bool hold)
+    {
+        container.Interact(Player, hold, false);
+        Frame();
+    }
+
     public void Close()
     {
         Gui.Hide();

@@ -15,6 +15,7 @@ public static class Program
   point player|chest <x> <y>       pointer over a slot of the player's or the open container's grid
   frame [n] | wait <seconds>       run frames (0.1 s each)
   open [chest|nearby] | close      show the window (with a container) or hide it
+  use chest|nearby [hold]          use key on a container: opens it, or held
   pickup <item> <count>            the item lies beside the player; auto pickup runs
   drop                             click outside the window: the held amount is dropped on the ground
   set <key or section/key> = <value>  change a setting
@@ -63,6 +64,7 @@ public static class Program
             case "wait": host.Wait(float.Parse(w[1])); break;
             case "open": host.Open(w.Length < 2 ? null : w[1] == "nearby" ? host.NearbyChest : host.Chest); break;
             case "close": host.Close(); break;
+            case "use": host.Use(w[1] == "nearby" ? host.NearbyChest : host.Chest, w.Length > 2 && w[2] == "hold"); break;
             case "pickup": host.DropNear(w[1], int.Parse(w[2])); break;
             case "drop": host.Drop(); break;
             case "set":

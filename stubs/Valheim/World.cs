@@ -1,14 +1,16 @@
 /*
- * Stand-in for the game's world side (Player, Container, Piece, Ship, ZNetView, ZDO, ZNet, ZInput,
- * Localization, FejdStartup, MessageHud, EffectList): values are kept, RPCs go to the owning view
- * of the same ZDO on this machine, and the gamepad state is what the runner sets. Not the game.
+ * Stand-in for the game's world side (Humanoid, Player, Container, Piece, Ship, ZNetView, ZDO, ZNet,
+ * ZInput, Localization, FejdStartup, MessageHud, EffectList): values are kept, RPCs go to the owning
+ * view of the same ZDO on this machine, and the gamepad state is what the runner sets. Not the game.
  */
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-public class Player : MonoBehaviour
+public class Humanoid : MonoBehaviour { }
+
+public class Player : Humanoid
 {
     public static Player m_localPlayer;
     public Inventory m_inventory = new Inventory("Inventory", null, 8, 4);
@@ -81,6 +83,14 @@ public class Container : MonoBehaviour
     public Inventory GetInventory() => m_inventory;
     public bool IsInUse() => m_inUse;
     public void SetInUse(bool inUse) => m_inUse = inUse;
+
+    /// <summary>The use key on the container: a plain use opens the window on it; a held one does nothing here.</summary>
+    public bool Interact(Humanoid character, bool hold, bool alt)
+    {
+        if (hold) return false;
+        InventoryGui.instance.Show(this);
+        return true;
+    }
 }
 
 public class ZDO
