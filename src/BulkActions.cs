@@ -1,8 +1,8 @@
 /*
  * The bulk actions and their hotkeys: quick stack, restock, sort, store all and take all, with the
  * open container or with nearby ones, quick stack by holding use on a container, auto sort on
- * open, and the trash keys. Each action captures
- * the inventories, plans with InventoryOperations, checks the whole plan and then writes it.
+ * open, and the trash keys. Each action captures the inventories, plans with InventoryOperations,
+ * checks the whole plan and then writes it.
  */
 using System;
 using System.Collections.Generic;
