@@ -237,6 +237,8 @@ public class Host
         Frame();
     }
 
+    private static string Pinned(ItemDrop.ItemData item) => item.m_customData.ContainsKey("ZIM.Pinned") ? " pinned" : "";
+
     /// <summary>Each slot's item, count and ZIM's marks: pinned, reserved for a kind, trash flagged.</summary>
     public string Describe(Inventory inventory, string reservations)
     {
@@ -252,7 +254,7 @@ public class Host
                 if (item == null && kind == null) continue;
                 var text = $"  ({x},{y}) " + (item == null ? "empty" : $"{item.m_shared.m_name} x{item.m_stack}");
                 if (item != null && item.m_equipped) text += " equipped";
-                if (item != null && item.m_customData.ContainsKey("ZIM.Pinned")) text += " pinned";
+                if (item != null) text += Pinned(item);
                 if (kind != null) text += " reserved:" + kind;
                 if (item != null && flagged.Contains(item.m_shared.m_name)) text += " flagged";
                 lines.Add(text);
@@ -273,7 +275,7 @@ public class Host
         if (ZInput.IsGamepadActive() && InventoryGui.IsVisible())
             text += $"\nselected: {(Gui.ActiveGrid() == Gui.m_playerGrid ? "player" : "chest")} {Gui.ActiveGrid().m_selected}";
         var ground = ItemDrop.s_instances.Where(d => d && d.gameObject.activeSelf).Select(d =>
-            $"\n  {d.m_itemData.m_shared.m_name} x{d.m_itemData.m_stack}" + (d.m_itemData.m_customData.ContainsKey("ZIM.Pinned") ? " pinned" : "")).ToList();
+            $"\n  {d.m_itemData.m_shared.m_name} x{d.m_itemData.m_stack}" + Pinned(d.m_itemData)).ToList();
         if (ground.Count > 0) text += "\nground:" + string.Concat(ground);
         return text;
     }
