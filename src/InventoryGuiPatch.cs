@@ -227,17 +227,17 @@ internal static class ClickHandlingPatches
             return;
         }
 
-        // Only zero against nonzero matters here: a frame with several due steps still applies one
-        // step.
-        int due = repeat.TakeDue(NowMs);
-        if (due == 0) return;
+        // A frame longer than the interval has several due steps; each is applied, so the pace
+        // does not stop at one step a frame.
+        for (int due = repeat.TakeDue(NowMs); due > 0; due--)
+        {
+            // When capture fails or Step has nothing to do, the repeat ends rather than waiting.
+            MovePlan? plan = TryCapture(repeatGrid!, repeatPos, out var click) == Capture.Captured
+                ? repeat.Step(click.Adapter.Model, click.Held) : null;
+            if (plan == null) { EndRepeat(); return; }
 
-        // When capture fails or Step has nothing to do, the repeat ends rather than waiting.
-        MovePlan? plan = TryCapture(repeatGrid!, repeatPos, out var click) == Capture.Captured
-            ? repeat.Step(click.Adapter.Model, click.Held) : null;
-        if (plan == null) { EndRepeat(); return; }
-
-        click.Adapter.Apply(plan);
+            click.Adapter.Apply(plan);
+        }
     }
 
     private static bool SamePos(Vector2i a, Vector2i b) => a.x == b.x && a.y == b.y;

@@ -54,12 +54,15 @@ public class ClickTests : InWorld
         host.Wait(0.3f);
         Assert.Equal("Wood x2", Held());
         host.Wait(0.7f);
-        int afterOneSecond = InventoryGui.instance.m_dragAmount;
-        Assert.InRange(afterOneSecond, 6, 9);
+        Assert.InRange(InventoryGui.instance.m_dragAmount, 6, 9);
+        // From the 75 ms interval on, a 100 ms frame has more than one step due, and each is taken.
+        host.Wait(1f);
+        int afterTwoSeconds = InventoryGui.instance.m_dragAmount;
+        Assert.InRange(afterTwoSeconds, 24, 30);
         host.Release(KeyCode.Mouse0);
         Input.Release(KeyCode.LeftAlt);
         host.Wait(1f);
-        Assert.Equal(afterOneSecond, InventoryGui.instance.m_dragAmount);
+        Assert.Equal(afterTwoSeconds, InventoryGui.instance.m_dragAmount);
     }
 
     [Fact]
