@@ -1,8 +1,8 @@
 /*
  * Lifts the "TakeAll" element's canvas above other interface layers. Start removes the component
- * unless its parent is named "TakeAll", then makes sure a Canvas and a GraphicRaycaster exist on
- * the same object. On the first Update where that canvas is active and enabled, override sorting
- * is turned on with order 1, and the component removes itself.
+ * and stops unless its parent is named "TakeAll"; otherwise it makes sure a Canvas and a
+ * GraphicRaycaster exist on the same object. On the first Update where that canvas is active and
+ * enabled, override sorting is turned on with order 1, and the component removes itself.
  */
 using UnityEngine;
 using UnityEngine.UI;
@@ -21,6 +21,7 @@ namespace ZIM
             if (transform.parent.name != "TakeAll")
             {
                 Destroy(this);
+                return;
             }
 
             fixedCanvas = false;
