@@ -45,7 +45,7 @@ internal static class InventoryOperations
         // A slot's count can exceed one full stack, so a pickup is capped at MaxStackSize: a count
         // of 150 with a maximum of 100 gives at most 100.
         int stackableHere = Math.Min(existing.Count, existing.MaxStackSize);
-        // First pickup: Half of 7 is 4, One is 1, All is 7, each capped by stackableHere.
+        // First pickup: Half of 7 is 4, One is 1, Full is 7, each capped by stackableHere.
         if (held == null)
             return MovePlan.Hold(
                 new HeldStack(slot, Math.Min(stackableHere, Amount(existing.Count, quantity))),
@@ -56,8 +56,8 @@ internal static class InventoryOperations
             return MovePlan.Nothing(held);
 
         // Adds only what is still in the slot and not yet held. With 10 in the slot, a maximum of
-        // 64 and 4 held, Half gives min(60, Amount(6, Half)) = 3, so the cursor holds 7; All would
-        // make it 10.
+        // 64 and 4 held, Half gives min(10 - 4, Amount(6, Half)) = 3, so the cursor holds 7; Full
+        // would make it 10.
         int amount = Math.Min(stackableHere - held.Amount, Amount(existing.Count - held.Amount, quantity));
         return amount > 0
             ? MovePlan.Hold(new HeldStack(slot, held.Amount + amount), Array.Empty<Move>())
@@ -472,7 +472,7 @@ internal static class InventoryOperations
     /// </summary>
     public static TrashSplit Trash(int heldAmount, Quantity quantity)
     {
-        // Holding 7 with Half destroys 4 and keeps 3; One destroys 1 and keeps 6; All destroys 7.
+        // Holding 7 with Half destroys 4 and keeps 3; One destroys 1 and keeps 6; Full destroys 7.
         int destroyed = Amount(heldAmount, quantity);
         return new TrashSplit(destroyed, heldAmount - destroyed);
     }
@@ -491,7 +491,7 @@ internal static class InventoryOperations
     }
 
     /// <summary>
-    /// Half rounds up, so 7 gives 4 and 1 gives 1. One yields 1 whatever is available, and All or
+    /// Half rounds up, so 7 gives 4 and 1 gives 1. One yields 1 whatever is available, and Full or
     /// any other value yields all.
     /// </summary>
     private static int Amount(int available, Quantity quantity) =>
