@@ -94,10 +94,10 @@ namespace ZIM
             // In flag mode, only the flag hints are shown, and the normal hints are skipped.
             if (TrashModule.FlagModeOn)
             {
-                hints.Add(Hint("Click", "Toggle Trash Flag"));
+                hints.Add(Hint(ZIMText.Get("HintClick"), "HintToggleTrashFlag"));
                 if (trashFlagging)
                 {
-                    hints.Add(Hint(ClickModifiers.Label(trashKeybind), "Exit"));
+                    hints.Add(Hint(ClickModifiers.Label(trashKeybind), "HintExit"));
                 }
 
                 // Hints are separated by five spaces.
@@ -107,23 +107,23 @@ namespace ZIM
             if (containerOpen)
             {
                 hints.Add(Hint(ClickModifiers.Label(ZIMConfig.ClickConfig.TransferModifierKeybind.Value),
-                    "Quick Transfer"));
+                    "HintQuickTransfer"));
             }
 
-            hints.Add(Hint(ClickModifiers.Label(ZIMConfig.ClickConfig.HalfModifierKeybind.Value), "Half Stack"));
-            hints.Add(Hint(ClickModifiers.Label(ZIMConfig.ClickConfig.OneModifierKeybind.Value), "One Item"));
+            hints.Add(Hint(ClickModifiers.Label(ZIMConfig.ClickConfig.HalfModifierKeybind.Value), "HintHalfStack"));
+            hints.Add(Hint(ClickModifiers.Label(ZIMConfig.ClickConfig.OneModifierKeybind.Value), "HintOneItem"));
 
             var pinKeybind = ZIMConfig.ClickConfig.PinReserveKeybind.Value;
             if (pinKeybind.MainKey != KeyCode.None)
             {
                 // The same key reserves the slot while a stack is held, and pins a stack
                 // otherwise.
-                hints.Add(Hint(ClickModifiers.Label(pinKeybind), holding ? "Reserve Slot" : "Pin Stack"));
+                hints.Add(Hint(ClickModifiers.Label(pinKeybind), holding ? "HintReserveSlot" : "HintPinStack"));
             }
 
             if (!holding && trashFlagging)
             {
-                hints.Add(Hint(ClickModifiers.Label(trashKeybind), "Flag Trash"));
+                hints.Add(Hint(ClickModifiers.Label(trashKeybind), "HintFlagTrash"));
             }
 
             return string.Join("     ", hints);
@@ -131,9 +131,9 @@ namespace ZIM
 
         private static string Hint(string key, string action)
         {
-            // For example, Hint("Click", "Toggle Trash Flag") gives "<color=#FFD200>Click</color>
-            // Toggle Trash Flag".
-            return "<color=" + keyColor + ">" + key + "</color> " + action;
+            // The action is a text key. For example, Hint("Click", "HintToggleTrashFlag") gives
+            // "<color=#FFD200>Click</color> Toggle Trash Flag".
+            return "<color=" + keyColor + ">" + key + "</color> " + ZIMText.Get(action);
         }
 
         private static bool TryCreate(InventoryGui gui)
