@@ -489,10 +489,10 @@ internal sealed class ValheimInventoryAdapter
         this.container = container != null ? container : null;
         containerInventory = this.container?.GetInventory();
         // Without a player inventory, the model's player side is a 1 by 1 Grid.
-        Grid player1 = playerInventory is null
+        Grid playerGrid = playerInventory is null
             ? new Grid(1, 1) : ToPlayerGrid(playerInventory, player, blockQuickSlots);
         // The model has no container side when no container inventory was found.
-        Model = new Inventories(player1,
+        Model = new Inventories(playerGrid,
             containerInventory is null ? null : ToContainerGrid(this.container!));
     }
 
@@ -600,7 +600,7 @@ internal sealed class ValheimInventoryAdapter
         {
             switch (move)
             {
-                case MoveItems whole: Execute(whole); break;
+                case MoveItems items: Execute(items); break;
                 case SwapStacks swap: Execute(swap); break;
                 case Rearrange rearrange: Execute(rearrange); break;
                 case SetPin pin:
@@ -789,9 +789,9 @@ internal sealed class ValheimInventoryAdapter
         // point of reading: those zones are blocked below, and a stale entry
         // left under a block would outlast the block going away.
         var live = new Dictionary<Slot, string>();
-        foreach (var held in PlayerReservations.Load(owner))
+        foreach (var reservation in PlayerReservations.Load(owner))
             if (!CompatibilitySupport.IsEquipOrQuickSlot(height, width,
-                new Vector2i(held.Key.X, held.Key.Y))) live[held.Key] = held.Value;
+                new Vector2i(reservation.Key.X, reservation.Key.Y))) live[reservation.Key] = reservation.Value;
 
         var grid = ToGrid(inventory, live);
         foreach (var slot in grid.Slots)
