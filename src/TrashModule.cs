@@ -109,12 +109,12 @@ internal class TrashModule
       acTextObj.GetComponent<TextMeshProUGUI>().color = ZIMConfig.TrashConfig.TrashLabelColor.Value;
       acTextObj.GetComponent<RectTransform>().sizeDelta -= new Vector2(9, 0);
       armorIconObj.GetComponent<Image>().sprite = trashSprite;
-      transform.gameObject.name = "Trash";
+      gameObject.name = "Trash";
 
       //Set up client Button Canvas
       buttonGo = new GameObject("ButtonCanvas");
       rectTransform = buttonGo.AddComponent<RectTransform>();
-      rectTransform.transform.SetParent(transform.transform, true);
+      rectTransform.SetParent(transform, true);
       rectTransform.anchoredPosition = Vector2.zero;
       rectTransform.sizeDelta = new Vector2(70, 74);
 
@@ -168,10 +168,10 @@ internal class TrashModule
     /// Creates the trash can at most once while `trashRoot` is set. The clone is parented to the
     /// same player panel as `Armor` and placed right after it in sibling order.
     /// </summary>
-    internal static void UpdateTrashCanUI(InventoryGui __instance)
+    internal static void UpdateTrashCanUI(InventoryGui gui)
     {
       if (!hasOpenedInventoryOnce) return;
-      if (__instance != InventoryGui.instance) return;
+      if (gui != InventoryGui.instance) return;
       if (TrashModule.trashRoot !=
           null) // The trash can already exists
         return;
@@ -179,7 +179,7 @@ internal class TrashModule
       if (CompatibilitySupport.HasPlugin("someone.mods.auga")) return;
       if (!ZIMConfig.TrashConfig.DisplayTrashCanUI.Value) return;
 
-      Transform playerCanvas = __instance.m_player.transform;
+      Transform playerCanvas = gui.m_player.transform;
       Transform armorTransform = playerCanvas.Find("Armor");
       TrashModule.trashRoot = UnityEngine.Object.Instantiate(armorTransform, playerCanvas);
       TrashModule.trashRoot.SetSiblingIndex(armorTransform.GetSiblingIndex() + 1);
@@ -359,16 +359,16 @@ internal class TrashModule
     // Collects the names of flagged items present in the inventory. The rules module turns these,
     // the grid and the inverted `PreventTrashForHotbar` setting into slots, and each slot's item
     // is then looked up by position.
-    bool includeConsidered = !ZIMConfig.TrashConfig.PreventTrashForHotbar.Value;
+    bool includeHotbar = !ZIMConfig.TrashConfig.PreventTrashForHotbar.Value;
     var flaggedNames = new HashSet<string>();
     foreach (ItemDrop.ItemData item in player.m_inventory.m_inventory)
     {
       if (playerConfig.IsItemNameConsideredTrashFlagged(item.m_shared)) flaggedNames.Add(item.m_shared.m_name);
     }
-    IReadOnlyList<ZIM.Rules.Slot> combined = ZIM.Rules.InventoryOperations.QuickTrashSlots(ValheimInventoryAdapter.PlayerGrid(player), flaggedNames, includeConsidered);
+    IReadOnlyList<ZIM.Rules.Slot> slots = ZIM.Rules.InventoryOperations.QuickTrashSlots(ValheimInventoryAdapter.PlayerGrid(player), flaggedNames, includeHotbar);
 
     int removed = 0;
-    foreach (ZIM.Rules.Slot slot in combined)
+    foreach (ZIM.Rules.Slot slot in slots)
     {
       ItemDrop.ItemData item = player.m_inventory.GetItemAt(slot.X, slot.Y);
       // An empty position is skipped and not counted, so `removed` counts only the items actually
