@@ -27,8 +27,8 @@ namespace ZIM
 
             // For example, a stack of 20 with 5 dragged leaves 15, shown as "15/50" when the
             // maximum stack size is 50.
-            int remainderDisplayedAlready = dragItem.m_stack - gui.m_dragAmount;
-            if (dragItem.m_shared.m_maxStackSize <= 1 || remainderDisplayedAlready < 0)
+            int remainder = dragItem.m_stack - gui.m_dragAmount;
+            if (dragItem.m_shared.m_maxStackSize <= 1 || remainder < 0)
             {
                 return;
             }
@@ -42,7 +42,7 @@ namespace ZIM
             }
 
             ___m_elements[index].m_amount.text =
-                $"{remainderDisplayedAlready}/{dragItem.m_shared.m_maxStackSize}";
+                $"{remainder}/{dragItem.m_shared.m_maxStackSize}";
         }
     }
 }

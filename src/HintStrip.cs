@@ -145,8 +145,8 @@ namespace ZIM
 
             // Inactive children count too, so a font can be borrowed even if all the panel's texts
             // are hidden.
-            var texts = gui.m_player.GetComponentInChildren<TextMeshProUGUI>(true);
-            if (!texts)
+            var panelText = gui.m_player.GetComponentInChildren<TextMeshProUGUI>(true);
+            if (!panelText)
             {
                 return false;
             }
@@ -165,8 +165,8 @@ namespace ZIM
             text = root.AddComponent<TextMeshProUGUI>();
 
             // The game's own font and material, so the strip matches everything else.
-            text.font = texts.font;
-            text.fontSharedMaterial = texts.fontSharedMaterial;
+            text.font = panelText.font;
+            text.fontSharedMaterial = panelText.fontSharedMaterial;
             text.fontSize = 16f;
             text.color = Color.white;
             text.alignment = TextAlignmentOptions.Bottom;

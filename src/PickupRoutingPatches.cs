@@ -59,7 +59,7 @@ internal static class PickupRoutingPatches
         foreach (var placement in plan.Placements)
         {
             var existing = inventory.GetItemAt(placement.Slot.X, placement.Slot.Y);
-            var grid = new Vector2i(placement.Slot.X, placement.Slot.Y);
+            var gridPos = new Vector2i(placement.Slot.X, placement.Slot.Y);
             // Merging into an occupied slot moves the placed count across and carries the cheated
             // flag onto the target stack.
             if (existing != null)
@@ -70,7 +70,7 @@ internal static class PickupRoutingPatches
             }
             else if (placement.Count >= item.m_stack)
             {
-                item.m_gridPos = grid;
+                item.m_gridPos = gridPos;
                 inventory.m_inventory.Add(item);
             }
             else
@@ -79,7 +79,7 @@ internal static class PickupRoutingPatches
                 // unpinned so a split portion never inherits the pin.
                 var clone = item.Clone();
                 clone.m_stack = placement.Count;
-                clone.m_gridPos = grid;
+                clone.m_gridPos = gridPos;
                 Pins.SetPinned(clone, false);
                 inventory.m_inventory.Add(clone);
                 item.m_stack -= placement.Count;
