@@ -157,11 +157,11 @@ internal static class BulkActions
     /// </summary>
     internal static IEnumerable<Container> Nearby(Container? except)
     {
-        var area = AreaConfig.AreaRange.Value;
+        var range = AreaConfig.AreaRange.Value;
         if (!NearbyAllowed()) return Enumerable.Empty<Container>();
-        var player = Player.m_localPlayer.transform.position;
+        var playerPosition = Player.m_localPlayer.transform.position;
         return UnityEngine.Object.FindObjectsOfType<Container>().Where(c => c != except && !c.IsInUse()
-            && !c.GetComponentInParent<Ship>() && Vector3.Distance(c.transform.position, player) <= area
+            && !c.GetComponentInParent<Ship>() && Vector3.Distance(c.transform.position, playerPosition) <= range
             && (c.m_piece
                 ? c.m_piece.IsPlacedByPlayer() || AreaConfig.AllowAreaStackingToPhysicalNonPlayerBuiltContainers.Value
                 : AreaConfig.AllowAreaStackingToNonPhysicalContainers.Value));

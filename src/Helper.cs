@@ -1,6 +1,6 @@
 /*
  * Writes the add-on's log lines through the plugin's logger: Log only at or below the Debug Logs
- * level the user chose, LogO always.
+ * level the user chose, LogAlways whatever that level is.
  */
 using BepInEx.Logging;
 
@@ -15,7 +15,7 @@ internal static class Helper
         if (ZIMConfig.DebugConfig.DebugLogs.Value >= level) Logger.LogInfo(message);
     }
 
-    internal static void LogO(string message, ZIMConfig.DebugLevel level)
+    internal static void LogAlways(string message, ZIMConfig.DebugLevel level)
     {
         if (level == ZIMConfig.DebugLevel.Warning) Logger.LogWarning(message);
         else Logger.LogInfo(message);

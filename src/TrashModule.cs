@@ -99,9 +99,9 @@ internal class TrashModule
       // changing anything.
       if (!acTextObj || !armorIconObj)
       {
-        if (!acTextObj) Helper.LogO("ac_text not found!", ZIMConfig.DebugLevel.Warning);
-        if (!armorIconObj) Helper.LogO("armor_icon not found!", ZIMConfig.DebugLevel.Warning);
-        Helper.LogO("If you are using Better UI Reforged, this happens the moment you edit the config to reenable the trash can UI while already ingame. A simple log out to main menu and log back in will fix this, don't worry about it. If not, please report this on the mod page or on github.", ZIMConfig.DebugLevel.Warning);
+        if (!acTextObj) Helper.LogAlways("ac_text not found!", ZIMConfig.DebugLevel.Warning);
+        if (!armorIconObj) Helper.LogAlways("armor_icon not found!", ZIMConfig.DebugLevel.Warning);
+        Helper.LogAlways("If you are using Better UI Reforged, this happens the moment you edit the config to reenable the trash can UI while already ingame. A simple log out to main menu and log back in will fix this, don't worry about it. If not, please report this on the mod page or on github.", ZIMConfig.DebugLevel.Warning);
         return;
       }
 

@@ -69,7 +69,7 @@ internal class ZIMConfig
         {
             // Loading still continues in this case and the Save below still runs, so the add-on
             // works with default or newly saved values.
-            Helper.LogO("Could not find the config file's orphaned entries, so old settings stay in the file and keep no values.", DebugLevel.Warning);
+            Helper.LogAlways("Could not find the config file's orphaned entries, so old settings stay in the file and keep no values.", DebugLevel.Warning);
         }
         else
         {
@@ -141,7 +141,7 @@ internal class ZIMConfig
         // that appends it.
         const string configDescriptionHintForms = "Left and right versions of Shift, Ctrl and Alt both count.";
         const string configDescriptionHintPinnedStacks = "Pinned stacks are never moved, whatever this says.";
-        const string configDescriptionHintButtonDNE = "Which of the two buttons to display. Selecting BothButDependingOnContext will hide the mini button while a container is open. The hotkey works independently.";
+        const string configDescriptionHintButtonsShown = "Which of the two buttons to display. Selecting BothButDependingOnContext will hide the mini button while a container is open. The hotkey works independently.";
         const string configDescriptionHintHotkeyBehaviorWhenContainerOpen = "What to do when the hotkey is pressed while you have a container open.";
 
         // The numeric prefixes keep the sections in this order wherever they are sorted by name.
@@ -417,7 +417,7 @@ internal class ZIMConfig
             section,
             Key("DisplayQuickStackButtons", "Buttons Shown"),
             ShowTwoButtons.BothButDependingOnContext,
-            configDescriptionHintButtonDNE
+            configDescriptionHintButtonsShown
         );
 
         QuickStackConfig.DisplayQuickStackButtons.SettingChanged += (_, _) => ButtonRenderer.OnButtonRelevantSettingChanged(plugin);
@@ -477,7 +477,7 @@ internal class ZIMConfig
             section,
             Key("DisplayRestockButtons", "Buttons Shown"),
             ShowTwoButtons.BothButDependingOnContext,
-            configDescriptionHintButtonDNE
+            configDescriptionHintButtonsShown
         );
 
         RestockConfig.DisplayRestockButtons.SettingChanged += (_, _) => ButtonRenderer.OnButtonRelevantSettingChanged(plugin);
@@ -587,7 +587,7 @@ internal class ZIMConfig
             section,
             Key("DisplaySortButtons", "Buttons Shown"),
             ShowTwoButtons.Both,
-            configDescriptionHintButtonDNE
+            configDescriptionHintButtonsShown
         );
 
         SortConfig.DisplaySortButtons.SettingChanged += (_, _) => ButtonRenderer.OnButtonRelevantSettingChanged(plugin);
@@ -986,8 +986,8 @@ internal class ZIMConfig
     }
 
     /// <summary>
-    /// Not a setting; the call shown here passes Warning to Helper.LogO. Its values start at 1, so
-    /// default(DebugLevel) is 0 and matches no member.
+    /// Not a setting; the call shown here passes Warning to Helper.LogAlways. Its values start at 1,
+    /// so default(DebugLevel) is 0 and matches no member.
     /// </summary>
     internal enum DebugLevel
     {
