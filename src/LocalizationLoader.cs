@@ -13,8 +13,7 @@ internal static class LocalizationLoader
     internal static void SetupTranslations()
     {
         string folder = Path.Combine(Path.GetDirectoryName(typeof(LocalizationLoader).Assembly.Location)!, "Translations");
-        var texts = new Deserializer().Deserialize<Dictionary<string, string>>(File.ReadAllText(Path.Combine(folder, "English.yml")));
-        ZIMText.texts = texts;
+        ZIMText.texts = new Deserializer().Deserialize<Dictionary<string, string>>(File.ReadAllText(Path.Combine(folder, "English.yml")));
     }
 }
 

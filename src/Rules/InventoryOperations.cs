@@ -427,17 +427,17 @@ internal static class InventoryOperations
         if (occupant != null)
             return held != null
                 ? MovePlan.Nothing(held)
-                : MovePlan.Hold(null, new[] { (Move)new SetPin(target, !occupant.Pinned) });
+                : MovePlan.Hold(null, new SetPin(target, !occupant.Pinned));
         // With nothing held, an empty slot's reservation is cleared if it has one.
         if (held == null)
             return current == null
                 ? MovePlan.Nothing(null)
-                : MovePlan.Hold(null, new[] { (Move)new SetReservation(target, null) });
+                : MovePlan.Hold(null, new SetReservation(target, null));
 
         // The held kind is read from its source slot. Reserving the same kind again clears it, and
         // the cursor keeps holding.
         string kind = inventories.At(held.Source)!.Kind;
-        return MovePlan.Hold(held, new[] { (Move)new SetReservation(target, current == kind ? null : kind) });
+        return MovePlan.Hold(held, new SetReservation(target, current == kind ? null : kind));
     }
 
     /// <summary>All empty, unblocked slots in the search's order.</summary>
